@@ -15,8 +15,8 @@ namespace ConvertRecordFile
     public partial class Form1 : Form
     {
         /// <summary>
-        /// Holds the last file and folder picked so the dialogs reopen there; it lives in memory
-        /// only for this session.
+        /// Holds the last file and folder picked so the dialogs reopen there; it is read from and
+        /// written to settings.config beside the program.
         /// </summary>
         private Settings appSettings = new Settings();
         private AviMaker avimaker;
@@ -42,15 +42,14 @@ namespace ConvertRecordFile
             this.Text += str;
             lblcCnt.Text = "";
             blnFormEnd = false;
-            // Each launch starts both dialogs on the desktop.
-            appSettings.filepath = Environment.GetFolderPath(Environment.SpecialFolder.DesktopDirectory);
-            appSettings.folderpath = Environment.GetFolderPath(Environment.SpecialFolder.DesktopDirectory);
+            ReadSetting();
 
         }
 
         private void Form1_FormClosed(object sender, FormClosedEventArgs e)
         {
             blnFormEnd = true;
+            WriteSetting();
         }
 
         private void button1_Click(object sender, EventArgs e) {
@@ -79,7 +78,7 @@ namespace ConvertRecordFile
                     // returns.
                     avimaker.Get_H264Data_AudioData(fileName);
                     MessageBox.Show("DATファイルの保存場所に、\r\n変換したAVIファイルを作成しました。", "", MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
-                    appSettings.filepath = fileName;
+                    appSettings.filepath = Path.GetDirectoryName(fileName);
                 }
             }
         }
