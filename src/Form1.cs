@@ -126,8 +126,8 @@ namespace ConvertRecordFile
                         Application.DoEvents();
                     }
                     // Checked after each file, so the file in progress always finishes before the
-                    // batch stops.
-                    if (blnFormEnd) { break; }
+                    // batch stops; the closed window's controls are then left alone.
+                    if (blnFormEnd) { return; }
 
                 }
 
@@ -198,7 +198,15 @@ namespace ConvertRecordFile
             }
             foreach (string st in Directory.GetDirectories(stRootPath))
             {
-                string[] stArray = GetFilesMostDeep(st, stPattern);
+                string[] stArray = null;
+                try
+                {
+                    stArray = GetFilesMostDeep(st, stPattern);
+                }
+                catch (UnauthorizedAccessException)
+                {
+                    // A subfolder the user may not read is skipped.
+                }
                 if (stArray != null)
                 {
                     fillist.AddRange(stArray);
@@ -259,7 +267,7 @@ namespace ConvertRecordFile
                     avimaker.Get_H264Data_AudioData(fileName);
                     Application.DoEvents();
                 }
-                if (blnFormEnd) { break; }
+                if (blnFormEnd) { return; }
 
             }
 
