@@ -37,9 +37,7 @@ namespace ConvertRecordFile
 
         private void Form1_Load(object sender, EventArgs e)
         {
-            string str = " Ver.";
-            str += Application.ProductVersion;
-            this.Text += str;
+            this.Text += " Ver." + Application.ProductVersion;
             lblcCnt.Text = "";
             blnFormEnd = false;
             ReadSetting();
