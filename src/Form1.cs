@@ -20,7 +20,7 @@ namespace ConvertRecordFile
         /// </summary>
         private Settings appSettings = new Settings();
         private AviMaker avimaker;
-        private string strfileName = "settings.config";
+        private string strSettingsFileName = "settings.config";
         private bool blnFormEnd;
         private IContainer components;
         private Button button1;
@@ -150,31 +150,31 @@ namespace ConvertRecordFile
         }
         private void ReadSetting()
         {
-            string strFolderPath = Application.ExecutablePath;
+            string strExePath = Application.ExecutablePath;
             string fileName = Path.GetFileName(Application.ExecutablePath);
-            string strFilePath = strFolderPath.Replace(fileName, strfileName);
+            string strFilePath = strExePath.Replace(fileName, strSettingsFileName);
 
             if (!File.Exists(strFilePath))
             {
                 appSettings.filepath = Environment.GetFolderPath(Environment.SpecialFolder.DesktopDirectory);
                 appSettings.folderpath = Environment.GetFolderPath(Environment.SpecialFolder.DesktopDirectory);
                 XmlSerializer serializer2 = new XmlSerializer(typeof(Settings));
-                StreamWriter sw2 = new StreamWriter(strFilePath, false, new UTF8Encoding(false));
-                serializer2.Serialize(sw2, appSettings);
-                sw2.Close();
+                StreamWriter sw = new StreamWriter(strFilePath, false, new UTF8Encoding(false));
+                serializer2.Serialize(sw, appSettings);
+                sw.Close();
 
             }
 
             XmlSerializer serializer = new XmlSerializer(typeof(Settings));
-            StreamReader sw = new StreamReader(strFilePath, new UTF8Encoding(false));
-            appSettings = (Settings)serializer.Deserialize(sw);
-            sw.Close();
+            StreamReader sr = new StreamReader(strFilePath, new UTF8Encoding(false));
+            appSettings = (Settings)serializer.Deserialize(sr);
+            sr.Close();
         }
         private void WriteSetting()
         {
-            string strFolderPath = Application.ExecutablePath;
+            string strExePath = Application.ExecutablePath;
             string fileName = Path.GetFileName(Application.ExecutablePath);
-            string strFilePath = strFolderPath.Replace(fileName, strfileName);
+            string strFilePath = strExePath.Replace(fileName, strSettingsFileName);
             XmlSerializer serializer = new XmlSerializer(typeof(Settings));
             StreamWriter sw = new StreamWriter(strFilePath, false, new UTF8Encoding(false));
             serializer.Serialize(sw, appSettings);
